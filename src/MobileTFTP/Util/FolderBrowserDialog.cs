@@ -1,0 +1,61 @@
+using System;
+using System.Windows.Forms;
+
+namespace MobileTFTP.Util
+{
+    /// <summary>
+    /// Forwards every member to the one FolderBrowserForm made in the constructor, so settings such
+    /// as SelectedPath carry over between ShowDialog calls on the same instance.
+    /// </summary>
+    public class FolderBrowserDialog : CommonDialog, IDisposable
+    {
+
+        FolderBrowserForm m_dialog;
+        public FolderBrowserDialog()
+        { 
+            m_dialog = new FolderBrowserForm();
+        }
+
+        public DialogResult ShowDialog()
+        {
+            return ((FolderBrowserForm)(m_dialog)).ShowDialog(); 
+        }
+
+        public void Reset()
+        {
+            ((FolderBrowserForm)(m_dialog)).Reset();
+        }
+
+        public string SelectedPath
+        {
+            get
+            {
+                return ((FolderBrowserForm)(m_dialog)).SelectedPath;
+            }
+            set
+            {
+                ((FolderBrowserForm)(m_dialog)).SelectedPath = value;
+            }
+        }
+
+        public bool ShowNewFolderButton
+        {
+            get
+            {
+                return ((FolderBrowserForm)(m_dialog)).ShowNewFolderButton;
+            }
+            set
+            {
+                ((FolderBrowserForm)(m_dialog)).ShowNewFolderButton = value;
+            }
+        }
+
+        /// <summary>
+        /// Disposes the wrapped form, so the wrapper must not be shown afterwards.
+        /// </summary>
+        public void Dispose()
+        {
+            ((FolderBrowserForm)(m_dialog)).Dispose();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Security.Permissions;
+
+namespace OpenNETCF.Win32
+{
+	enum RootKeys:uint
+	{
+		ClassesRoot = 0x80000000,
+		CurrentUser = 0x80000001,
+		LocalMachine= 0x80000002,
+		Users		= 0x80000003
+	}
+}
