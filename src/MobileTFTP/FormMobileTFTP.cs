@@ -89,7 +89,7 @@ namespace MobileTFTP
             // Handlers are attached after the settings are loaded, so assigning values during
             // loading raises no state or error events here.
             tftpServer.StateChanged += new StateChangeEventHandler(tftpServer_StateChanged);
-            tftpServer.Error += new ErrorEventHandler(tftpServer_Error);
+            tftpServer.Error += new MobileTFTP.TftpProtocol.ErrorEventHandler(tftpServer_Error);
         }
         #region caricaSettaggi
 

@@ -47,6 +47,23 @@ namespace MobileTFTP.TftpProtocol
 		private System.Threading.Timer tim;
 
 
+		/// <summary>Costruisce un server con i valori di default</summary>
+		/// <param name="connEventSink">Il ricevitore degli eventi delle connessioni</param>
+		/// <param name="settaggi">I settaggi del programma</param>
+		public Server(IConnectionEventReceiver connEventSink, Settaggi settaggi)
+		{
+			this.connEventSink=connEventSink;
+			this.settaggi=settaggi;
+			tftpColl=new ConnectionCollection();
+			ipendpoint=new IPEndPoint(IPAddress.Any,DEFPORT);
+			BufferSize=BUFSIZE;
+			packetRetrTimeout=TimeSpan.FromSeconds(1);
+			overallTimeout=TimeSpan.FromSeconds(10);
+			accesso=Access.Read|Access.Write;
+			useOptions=true;
+		}
+
+
 		/// <summary>Libera le risorse allocate</summary>
 		public void Dispose()
 		{
@@ -75,6 +92,7 @@ namespace MobileTFTP.TftpProtocol
 		public int PacketTimeout
 		{
 			get{	return packetRetrTimeout.Seconds;}
+			set{packetRetrTimeout=TimeSpan.FromSeconds(value);}
 		}
 
 		/// <summary>I secondi dopo i quali viene interrotta la connessione con un cliente
@@ -83,6 +101,7 @@ namespace MobileTFTP.TftpProtocol
 		public int Timeout
 		{
 			get{return overallTimeout.Seconds;}
+			set{overallTimeout=TimeSpan.FromSeconds(value);}
 		}
 
 		/// <summary>La dimensione in byte del buffer di lettura (default 2048) </summary>

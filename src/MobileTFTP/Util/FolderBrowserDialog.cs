@@ -21,9 +21,14 @@ namespace MobileTFTP.Util
             return ((FolderBrowserForm)(m_dialog)).ShowDialog(); 
         }
 
-        public void Reset()
+        public override void Reset()
         {
             ((FolderBrowserForm)(m_dialog)).Reset();
+        }
+
+        protected override bool RunDialog(IntPtr hwndOwner)
+        {
+            return ShowDialog() == DialogResult.OK;
         }
 
         public string SelectedPath
