@@ -167,7 +167,7 @@ namespace MobileTFTP.TftpProtocol
 				{
 					if(errore>=0 && stato!=ConnState.end && s!=null)
 					{
-						if(errore>0)
+						if(messaggio==null)
 							messaggio=Packet.ErrorString[errore];
 						Errore((ushort)errore,messaggio);
 					}
