@@ -116,7 +116,7 @@ namespace MobileTFTP
 
             // Log
             numericUpDownLog.Value = parent.logEntries;
-            // Setting Checked raises CheckStateChanged when the value changes. That enables the
+            // Setting Checked raises CheckedChanged when the value changes. That enables the
             // log-file controls to match the stored flag.
             checkBoxLogToFile.Checked = parent.logToFile;
             // The writer's BaseStream must be a FileStream, or this cast throws.
@@ -466,7 +466,7 @@ namespace MobileTFTP
             this.checkBoxLogToFile.Size = ((System.Drawing.Size)(resources.GetObject("checkBoxLogToFile.Size")));
             this.checkBoxLogToFile.Text = resources.GetString("checkBoxLogToFile.Text");
             this.checkBoxLogToFile.Visible = ((bool)(resources.GetObject("checkBoxLogToFile.Visible")));
-            this.checkBoxLogToFile.CheckStateChanged += new System.EventHandler(this.checkBoxLogToFile_CheckStateChanged);
+            this.checkBoxLogToFile.CheckedChanged += new System.EventHandler(this.checkBoxLogToFile_CheckStateChanged);
             this.numericUpDownLog.Increment = new System.Decimal(new int[] {
 																			   10,
 																			   0,
