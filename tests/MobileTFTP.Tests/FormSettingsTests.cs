@@ -89,15 +89,19 @@ namespace MobileTFTP.Tests
             C<MenuItem>(dlg, "menuItemOk").PerformClick();
 
             Assert.Equal(DialogResult.OK, dlg.DialogResult);
-            Assert.Equal(1000, f.tftpServer.Port);
-            Assert.Equal(3, f.tftpServer.PacketTimeout);
-            Assert.Equal(20, f.tftpServer.Timeout);
-            Assert.Equal(cartella, f.tftpServer.Directory);
-            Assert.Equal(Server.Access.Read, f.tftpServer.Permission);
-            Assert.Equal(50, f.logEntries);
-            Assert.Equal(200, f.logMax);
-            Assert.Equal(log, ((FileStream)f.log.BaseStream).Name);
-            Assert.False(f.tftpServer.UseOptions);
+            Action<FormMobileTFTP> applicati = x =>
+            {
+                Assert.Equal(1000, x.tftpServer.Port);
+                Assert.Equal(3, x.tftpServer.PacketTimeout);
+                Assert.Equal(20, x.tftpServer.Timeout);
+                Assert.Equal(cartella, x.tftpServer.Directory);
+                Assert.Equal(Server.Access.Read, x.tftpServer.Permission);
+                Assert.Equal(50, x.logEntries);
+                Assert.Equal(200, x.logMax);
+                Assert.Equal(log, ((FileStream)x.log.BaseStream).Name);
+                Assert.False(x.tftpServer.UseOptions);
+            };
+            applicati(f);
 
             dlg = Impostazioni();
             Assert.True(C<TextBox>(dlg, "textBoxLogFile").Enabled);
@@ -106,19 +110,10 @@ namespace MobileTFTP.Tests
             Assert.Equal(1000, f.tftpServer.Port);
             Gui.Premi(f, "toolBarButtonClose");
 
-            using (FormMobileTFTP dopo = Gui.Principale(false))
-            {
-                Assert.Equal(1000, dopo.tftpServer.Port);
-                Assert.Equal(3, dopo.tftpServer.PacketTimeout);
-                Assert.Equal(20, dopo.tftpServer.Timeout);
-                Assert.Equal(cartella, dopo.tftpServer.Directory);
-                Assert.Equal(Server.Access.Read, dopo.tftpServer.Permission);
-                Assert.Equal(50, dopo.logEntries);
-                Assert.Equal(200, dopo.logMax);
-                Assert.Equal(log, ((FileStream)dopo.log.BaseStream).Name);
-                Assert.False(dopo.tftpServer.UseOptions);
-                Gui.Premi(dopo, "toolBarButtonClose");
-            }
+            // il prossimo avvio carica i valori salvati
+            FormMobileTFTP dopo = Gui.Principale(false);
+            applicati(dopo);
+            Gui.Premi(dopo, "toolBarButtonClose");
         }
 
         [Fact]
