@@ -98,6 +98,10 @@ namespace MobileTFTP
                 }
             }
 
+            // An address that is no longer listed (the lookup failed or the address changed) is
+            // added, so that it stays selected and OK never reads a null address.
+            if (!comboBoxIp.Items.Contains(parent.tftpServer.IPAddress))
+                comboBoxIp.Items.Add(parent.tftpServer.IPAddress);
             comboBoxIp.SelectedItem = parent.tftpServer.IPAddress;
 
             // Setting Value outside Minimum..Maximum throws. Stored values must stay within port

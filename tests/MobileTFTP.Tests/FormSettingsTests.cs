@@ -117,6 +117,18 @@ namespace MobileTFTP.Tests
         }
 
         [Fact]
+        public void OkKeepsAStoredAddressThatIsNotListed()
+        {
+            IPAddress salvato = IPAddress.Parse("127.0.0.2");
+            f.tftpServer.IPAddress = salvato;
+            FormSettings dlg = Impostazioni();
+            C<TextBox>(dlg, "textBoxPath").Text = cartella;
+            C<MenuItem>(dlg, "menuItemOk").PerformClick();
+            Assert.Equal(salvato, f.tftpServer.IPAddress);
+            Assert.Equal("127.0.0.2", Gui.Salvato("ip"));
+        }
+
+        [Fact]
         public void OkWithAMissingFolderShowsWrongWorkDirAndStaysOpen()
         {
             FormSettings dlg = Impostazioni();

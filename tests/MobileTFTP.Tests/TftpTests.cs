@@ -166,6 +166,37 @@ namespace MobileTFTP.Tests
         }
 
         [Fact]
+        public void RequestsArrivingTogetherEachGetTheirOwnFile()
+        {
+            var clienti = Enumerable.Range(1, 100).Select(i => new Cliente(server.Port)).ToArray();
+            for (int i = 0; i < clienti.Length; i++)
+                File.WriteAllText(Path.Combine(cartella, new string('f', i + 1)), "file " + i);
+            // tutte le richieste partono prima di leggere le risposte
+            for (int i = 0; i < clienti.Length; i++)
+                clienti[i].Invia(Cliente.Richiesta(1, new string('f', i + 1)));
+            for (int i = 0; i < clienti.Length; i++)
+                using (clienti[i])
+                {
+                    byte[] p = clienti[i].Ricevi();
+                    Assert.Equal("file " + i, Encoding.ASCII.GetString(p, 4, p.Length - 4));
+                    clienti[i].Invia(Cliente.Pacchetto(4, 1));
+                }
+            Eventi(clienti.Length);
+        }
+
+        [Fact]
+        public void ErrorPacketIsValidOnlyWithItsEndingZero()
+        {
+            byte[] b = Cliente.Pacchetto(5, 1, Encoding.ASCII.GetBytes("basta\0"));
+            Packet chiuso = new Packet(b, 0, b.Length), aperto = new Packet(b, 0, b.Length - 1);
+            chiuso.Parse();
+            aperto.Parse();
+            Assert.True(chiuso.IsValid);
+            Assert.Equal("basta", chiuso.ErrorMessage);
+            Assert.False(aperto.IsValid);
+        }
+
+        [Fact]
         public void UploadOfMultipleOfBlockSizeEndsWithEmptyBlock()
         {
             byte[] file = Casuali(1024);

@@ -96,8 +96,7 @@ namespace MobileTFTP.TftpProtocol
 				}
 				else
 				{
-					if(eventReceiver!=null)
-						throw new UnexpectedPacketException(p,Resources.isNotROrWRQ);
+					throw new UnexpectedPacketException(p,Resources.isNotROrWRQ);
 				}
 			}
 			else

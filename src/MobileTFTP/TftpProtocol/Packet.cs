@@ -143,7 +143,7 @@ namespace MobileTFTP.TftpProtocol
 			error=(ushort)((data[2]<<8)|(data[3]));
 
 			int i=GetString(data,4,out errorMessage);
-			if(--i==data.Length)
+			if(i==data.Length)
 				isValid=true;
 		}
 

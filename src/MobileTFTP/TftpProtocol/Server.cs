@@ -91,7 +91,7 @@ namespace MobileTFTP.TftpProtocol
 		[System.ComponentModel.DefaultValue(1)]
 		public int PacketTimeout
 		{
-			get{	return packetRetrTimeout.Seconds;}
+			get{	return (int)packetRetrTimeout.TotalSeconds;}
 			set{packetRetrTimeout=TimeSpan.FromSeconds(value);}
 		}
 
@@ -100,7 +100,7 @@ namespace MobileTFTP.TftpProtocol
 		[System.ComponentModel.DefaultValue(10)]
 		public int Timeout
 		{
-			get{return overallTimeout.Seconds;}
+			get{return (int)overallTimeout.TotalSeconds;}
 			set{overallTimeout=TimeSpan.FromSeconds(value);}
 		}
 
@@ -161,6 +161,8 @@ namespace MobileTFTP.TftpProtocol
 		public void Start()
 		{
 			bool eraInFunzione=IsRunning;
+			if(eraInFunzione)
+				return;
 			try
 			{
 				s=new Socket(ipendpoint.AddressFamily,SocketType.Dgram,ProtocolType.Udp);
@@ -196,7 +198,8 @@ namespace MobileTFTP.TftpProtocol
 			bool eraInFunzione=IsRunning;
 			try
 			{
-				s.Close();
+				if(eraInFunzione)
+					s.Close();
 				tftpColl.Stop();
 			}
 			catch(SocketException ex)
@@ -223,11 +226,14 @@ namespace MobileTFTP.TftpProtocol
 		private void TftpClientConnected(IAsyncResult ar)
 		{
 			int count=-1;
+			Packet ricevuto=null;
 			EndPoint remEP=new IPEndPoint(IPAddress.Any,0);
 			try
 			{
 				Socket sck=(Socket)ar.AsyncState;
 				count=sck.EndReceiveFrom(ar,ref remEP);
+				//il pacchetto viene copiato prima che il buffer torni in ricezione
+				ricevuto=new Packet(buffer,0,count);
 			}
 			catch(SocketException ex)
 			{
@@ -268,7 +274,7 @@ namespace MobileTFTP.TftpProtocol
 				try
 				{
 					Connection conn=new Connection(this,connEventSink,remEP,
-						new Packet(buffer,0,count));
+						ricevuto);
 					tftpColl.Add(conn);
 					conn.Start();
 				}
