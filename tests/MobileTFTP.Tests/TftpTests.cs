@@ -26,11 +26,14 @@ namespace MobileTFTP.Tests
     /// <summary>Un piccolo cliente TFTP su 127.0.0.1</summary>
     class Cliente : IDisposable
     {
-        readonly UdpClient udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+        readonly UdpClient udp = new UdpClient(AddressFamily.InterNetwork);
         IPEndPoint tid;
 
         public Cliente(int porta, int attesaMs = 5000)
         {
+            // Mono apre i socket con SO_REUSEADDR: con questo, due clienti possono avere la stessa porta
+            udp.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, false);
+            udp.Client.Bind(new IPEndPoint(IPAddress.Loopback, 0));
             tid = new IPEndPoint(IPAddress.Loopback, porta);
             udp.Client.ReceiveTimeout = attesaMs;
         }

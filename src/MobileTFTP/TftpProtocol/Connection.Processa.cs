@@ -23,6 +23,8 @@ namespace MobileTFTP.TftpProtocol
 			try
 			{
 				s=new Socket(locIpEndp.AddressFamily,SocketType.Dgram,ProtocolType.Udp);
+				//senza SO_REUSEADDR (Mono lo imposta) ogni connessione ha una porta sua
+				s.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReuseAddress,false);
 				s.Bind(locIpEndp);
 				string percorso=Path.Combine(parent.Directory,filename);
 
