@@ -80,7 +80,7 @@ namespace MobileTFTP.Tests
         {
             Quando(f => f.GetType().Name == "MessageBoxForm", f =>
             {
-                testo((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
+                testo(Campo<string>(f, "msgbox_text"));
                 f.Controls.OfType<Button>().First(b => b.Text == bottone).PerformClick();
             });
         }
