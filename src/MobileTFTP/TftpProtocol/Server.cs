@@ -105,7 +105,7 @@ namespace MobileTFTP.TftpProtocol
 		}
 
 		/// <summary>La dimensione in byte del buffer di lettura (default 2048) </summary>
-		[System.ComponentModel.DefaultValue(2048)]
+		[System.ComponentModel.DefaultValue(BUFSIZE)]
 		public int BufferSize
 		{
 			get{return bufSize;}
@@ -117,7 +117,7 @@ namespace MobileTFTP.TftpProtocol
 					bufSize=value;
 				}
 				else
-					this.OnError(new ErrorEventArgs((int)0,Resources.TftpServerRunning));
+					this.OnError(new ErrorEventArgs(0,Resources.TftpServerRunning));
 			}
 		}
 
@@ -175,15 +175,15 @@ namespace MobileTFTP.TftpProtocol
 				if(IsRunning)
 					this.Stop();
 				if(Enum.IsDefined(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode))
-					this.OnError(new ErrorEventArgs((int)0,EnumEx.GetName(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode)));
+					this.OnError(new ErrorEventArgs(0,EnumEx.GetName(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode)));
 				else
-					this.OnError(new ErrorEventArgs((int)0,ex.Message));
+					this.OnError(new ErrorEventArgs(0,ex.Message));
 			}
 			catch(Exception ex)
 			{
 				if(IsRunning)
 					this.Stop();
-				this.OnError(new ErrorEventArgs((int)0,ex.Message));
+				this.OnError(new ErrorEventArgs(0,ex.Message));
 			}
 			finally
 			{
@@ -206,13 +206,13 @@ namespace MobileTFTP.TftpProtocol
 			{
 				s=null;
 				if(Enum.IsDefined(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode))
-					this.OnError(new ErrorEventArgs((int)0,EnumEx.GetName(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode)));
+					this.OnError(new ErrorEventArgs(0,EnumEx.GetName(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode)));
 				else
-					this.OnError(new ErrorEventArgs((int)0,ex.Message));
+					this.OnError(new ErrorEventArgs(0,ex.Message));
 			}
 			catch(Exception ex)
 			{
-				this.OnError(new ErrorEventArgs((int)0,ex.Message));
+				this.OnError(new ErrorEventArgs(0,ex.Message));
 			}
 			finally
 			{
@@ -240,9 +240,9 @@ namespace MobileTFTP.TftpProtocol
 				if(IsRunning)
 					this.Stop();
 				if(Enum.IsDefined(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode))
-					this.OnError(new ErrorEventArgs((int)0,EnumEx.GetName(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode)));
+					this.OnError(new ErrorEventArgs(0,EnumEx.GetName(typeof(Helper.SOCKET_ERROR),ex.NativeErrorCode)));
 				else
-					this.OnError(new ErrorEventArgs((int)0,ex.Message));
+					this.OnError(new ErrorEventArgs(0,ex.Message));
 			}
 			catch(ObjectDisposedException)
 			{
@@ -252,7 +252,7 @@ namespace MobileTFTP.TftpProtocol
 			{
 				if(IsRunning)
 					this.Stop();
-				this.OnError(new ErrorEventArgs((int)0,ex.Message));
+				this.OnError(new ErrorEventArgs(0,ex.Message));
 			}
 			finally
 			{
