@@ -18,12 +18,12 @@ namespace MobileTFTP.Util
 
         public DialogResult ShowDialog()
         {
-            return ((FolderBrowserForm)(m_dialog)).ShowDialog(); 
+            return m_dialog.ShowDialog(); 
         }
 
         public override void Reset()
         {
-            ((FolderBrowserForm)(m_dialog)).Reset();
+            m_dialog.Reset();
         }
 
         protected override bool RunDialog(IntPtr hwndOwner)
@@ -35,11 +35,11 @@ namespace MobileTFTP.Util
         {
             get
             {
-                return ((FolderBrowserForm)(m_dialog)).SelectedPath;
+                return m_dialog.SelectedPath;
             }
             set
             {
-                ((FolderBrowserForm)(m_dialog)).SelectedPath = value;
+                m_dialog.SelectedPath = value;
             }
         }
 
@@ -47,11 +47,11 @@ namespace MobileTFTP.Util
         {
             get
             {
-                return ((FolderBrowserForm)(m_dialog)).ShowNewFolderButton;
+                return m_dialog.ShowNewFolderButton;
             }
             set
             {
-                ((FolderBrowserForm)(m_dialog)).ShowNewFolderButton = value;
+                m_dialog.ShowNewFolderButton = value;
             }
         }
 
@@ -60,7 +60,7 @@ namespace MobileTFTP.Util
         /// </summary>
         public void Dispose()
         {
-            ((FolderBrowserForm)(m_dialog)).Dispose();
+            m_dialog.Dispose();
         }
     }
 }
