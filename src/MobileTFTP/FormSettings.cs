@@ -23,7 +23,7 @@ namespace MobileTFTP
         #region Form Fields
 
         private MenuItem menuItemOk;
-        private MenuItem menuItem2;
+        private MenuItem menuItemCancel;
         private TabControl tabControl;
         private MobileTFTP.Util.AutoScrollTabPage tabPage2;
         private Button buttonBrowse;
@@ -185,7 +185,7 @@ namespace MobileTFTP
             System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(FormSettings));
             this.mainMenu1 = new System.Windows.Forms.MainMenu();
             this.menuItemOk = new System.Windows.Forms.MenuItem();
-            this.menuItem2 = new System.Windows.Forms.MenuItem();
+            this.menuItemCancel = new System.Windows.Forms.MenuItem();
             this.tabControl = new System.Windows.Forms.TabControl();
             this.tabPage1 = new MobileTFTP.Util.AutoScrollTabPage();
             this.checkBoxUseOptions = new System.Windows.Forms.CheckBox();
@@ -221,13 +221,13 @@ namespace MobileTFTP
             this.saveLogDialog = new System.Windows.Forms.SaveFileDialog();
             this.inputPanel = new Microsoft.WindowsCE.Forms.InputPanel();
             this.mainMenu1.MenuItems.Add(this.menuItemOk);
-            this.mainMenu1.MenuItems.Add(this.menuItem2);
+            this.mainMenu1.MenuItems.Add(this.menuItemCancel);
             this.menuItemOk.Enabled = ((bool)(resources.GetObject("menuItemOk.Enabled")));
             this.menuItemOk.Text = resources.GetString("menuItemOk.Text");
-            this.menuItemOk.Click += new System.EventHandler(this.menuItem1_Click);
-            this.menuItem2.Enabled = ((bool)(resources.GetObject("menuItem2.Enabled")));
-            this.menuItem2.Text = resources.GetString("menuItem2.Text");
-            this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+            this.menuItemOk.Click += new System.EventHandler(this.menuItemOk_Click);
+            this.menuItemCancel.Enabled = ((bool)(resources.GetObject("menuItemCancel.Enabled")));
+            this.menuItemCancel.Text = resources.GetString("menuItemCancel.Text");
+            this.menuItemCancel.Click += new System.EventHandler(this.menuItemCancel_Click);
             this.tabControl.Controls.Add(this.tabPage1);
             this.tabControl.Controls.Add(this.tabPage2);
             this.tabControl.Controls.Add(this.tabPage3);
@@ -513,7 +513,7 @@ namespace MobileTFTP
             this.tabControl.Size = this.Size;
         }
 
-        private void menuItem2_Click(object sender, System.EventArgs e)
+        private void menuItemCancel_Click(object sender, System.EventArgs e)
         {
             // Cancel leaves the server and the registry untouched.
             this.DialogResult = DialogResult.Cancel;
@@ -521,7 +521,7 @@ namespace MobileTFTP
             Close();
         }
 
-        private void menuItem1_Click(object sender, EventArgs e)
+        private void menuItemOk_Click(object sender, EventArgs e)
         {
             // The folder is checked before anything is applied. If the check fails, the server,
             // the log and the registry stay unchanged and the dialog stays open. An empty path

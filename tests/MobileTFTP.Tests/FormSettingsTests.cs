@@ -55,7 +55,7 @@ namespace MobileTFTP.Tests
                 Gui.Quando(x => x is FormSettings, x =>
                 {
                     ok = C<MenuItem>(x, "menuItemOk").Enabled;
-                    C<MenuItem>(x, "menuItem2").PerformClick();
+                    C<MenuItem>(x, "menuItemCancel").PerformClick();
                 });
                 Gui.Premi(f, "toolBarButtonConfig");
                 Gui.Verifica();
@@ -106,7 +106,7 @@ namespace MobileTFTP.Tests
             dlg = Impostazioni();
             Assert.True(C<TextBox>(dlg, "textBoxLogFile").Enabled);
             C<NumericUpDown>(dlg, "numericUpDownPort").Value = 900;
-            C<MenuItem>(dlg, "menuItem2").PerformClick();
+            C<MenuItem>(dlg, "menuItemCancel").PerformClick();
             Assert.Equal(1000, f.tftpServer.Port);
             Gui.Premi(f, "toolBarButtonClose");
 
