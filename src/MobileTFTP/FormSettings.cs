@@ -137,22 +137,22 @@ namespace MobileTFTP
         /// </summary>
         private void SalvaSettaggi()
         {
-            this.parent.settaggi.Salva("ip", this.parent.tftpServer.IPAddress.ToString(), OpenNETCF.Win32.RegistryValueKind.String);
-            this.parent.settaggi.Salva("port", this.parent.tftpServer.Port, OpenNETCF.Win32.RegistryValueKind.DWord);
-            this.parent.settaggi.Salva("packet-timeout", this.parent.tftpServer.PacketTimeout, OpenNETCF.Win32.RegistryValueKind.DWord);
-            this.parent.settaggi.Salva("timeout", this.parent.tftpServer.Timeout, OpenNETCF.Win32.RegistryValueKind.DWord);
-            this.parent.settaggi.Salva("working-dir", this.parent.tftpServer.Directory == null ? "" : this.parent.tftpServer.Directory, OpenNETCF.Win32.RegistryValueKind.String);
-            this.parent.settaggi.Salva("permissions", this.parent.tftpServer.Permission, OpenNETCF.Win32.RegistryValueKind.DWord);
-            this.parent.settaggi.Salva("log-entries", Convert.ToInt32(this.numericUpDownLog.Value), OpenNETCF.Win32.RegistryValueKind.DWord);
-            this.parent.settaggi.Salva("log-file-enabled", this.checkBoxLogToFile.Checked, OpenNETCF.Win32.RegistryValueKind.DWord);
+            this.parent.settaggi.Salva(FormMobileTFTP.IP, this.parent.tftpServer.IPAddress.ToString(), OpenNETCF.Win32.RegistryValueKind.String);
+            this.parent.settaggi.Salva(FormMobileTFTP.PORT, this.parent.tftpServer.Port, OpenNETCF.Win32.RegistryValueKind.DWord);
+            this.parent.settaggi.Salva(FormMobileTFTP.PACKET_TIMEOUT, this.parent.tftpServer.PacketTimeout, OpenNETCF.Win32.RegistryValueKind.DWord);
+            this.parent.settaggi.Salva(FormMobileTFTP.TIMEOUT, this.parent.tftpServer.Timeout, OpenNETCF.Win32.RegistryValueKind.DWord);
+            this.parent.settaggi.Salva(FormMobileTFTP.WORKING_DIR, this.parent.tftpServer.Directory == null ? "" : this.parent.tftpServer.Directory, OpenNETCF.Win32.RegistryValueKind.String);
+            this.parent.settaggi.Salva(FormMobileTFTP.PERMISSIONS, this.parent.tftpServer.Permission, OpenNETCF.Win32.RegistryValueKind.DWord);
+            this.parent.settaggi.Salva(FormMobileTFTP.LOG_ENTRIES, Convert.ToInt32(this.numericUpDownLog.Value), OpenNETCF.Win32.RegistryValueKind.DWord);
+            this.parent.settaggi.Salva(FormMobileTFTP.LOG_FILE_ENABLED, this.checkBoxLogToFile.Checked, OpenNETCF.Win32.RegistryValueKind.DWord);
             // The log file and its size limit are written only while file logging is on. Otherwise
             // the earlier registry values are left as they were.
             if (this.checkBoxLogToFile.Checked)
             {
-                this.parent.settaggi.Salva("log-file", this.textBoxLogFile.Text, OpenNETCF.Win32.RegistryValueKind.String);
-                this.parent.settaggi.Salva("log-file-max", Convert.ToInt32(this.numericUpDownMaxK.Value), OpenNETCF.Win32.RegistryValueKind.DWord);
+                this.parent.settaggi.Salva(FormMobileTFTP.LOG_FILE, this.textBoxLogFile.Text, OpenNETCF.Win32.RegistryValueKind.String);
+                this.parent.settaggi.Salva(FormMobileTFTP.LOG_FILE_MAX, Convert.ToInt32(this.numericUpDownMaxK.Value), OpenNETCF.Win32.RegistryValueKind.DWord);
             }
-            this.parent.settaggi.Salva("tftp-options", this.checkBoxUseOptions.Checked, OpenNETCF.Win32.RegistryValueKind.DWord);
+            this.parent.settaggi.Salva(FormMobileTFTP.USE_OPTIONS, this.checkBoxUseOptions.Checked, OpenNETCF.Win32.RegistryValueKind.DWord);
         }
 
         protected override void Dispose(bool disposing)
