@@ -251,90 +251,90 @@ namespace MobileTFTP.Properties
             }
         }
         
-        internal static string String1
+        internal static string ErrNotDefined
         {
             get
             {
-                return ResourceManager.GetString("String1", resourceCulture);
+                return ResourceManager.GetString("ErrNotDefined", resourceCulture);
             }
         }
         
-        internal static string String2
+        internal static string ErrFileNotFound
         {
             get
             {
-                return ResourceManager.GetString("String2", resourceCulture);
+                return ResourceManager.GetString("ErrFileNotFound", resourceCulture);
             }
         }
         
-        internal static string String3
+        internal static string ErrAccessViolation
         {
             get
             {
-                return ResourceManager.GetString("String3", resourceCulture);
-            }
-        }
-        
-        /// <summary>
-        ///   Cerca una stringa localizzata simile a 8 April 2005.
-        /// </summary>
-        internal static string String4
-        {
-            get
-            {
-                return ResourceManager.GetString("String4", resourceCulture);
-            }
-        }
-        
-        internal static string String5
-        {
-            get
-            {
-                return ResourceManager.GetString("String5", resourceCulture);
+                return ResourceManager.GetString("ErrAccessViolation", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Cerca una stringa localizzata simile a Chiusura connessione....
+        ///   Cerca una stringa localizzata simile a Disk full or allocation exceeded..
         /// </summary>
-        internal static string String6
+        internal static string ErrDiskFull
         {
             get
             {
-                return ResourceManager.GetString("String6", resourceCulture);
+                return ResourceManager.GetString("ErrDiskFull", resourceCulture);
+            }
+        }
+        
+        internal static string ErrIllegalOperation
+        {
+            get
+            {
+                return ResourceManager.GetString("ErrIllegalOperation", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Cerca una stringa localizzata simile a Connessione chiusa.
+        ///   Cerca una stringa localizzata simile a Unknown transfer ID..
         /// </summary>
-        internal static string String7
+        internal static string ErrUnknownTID
         {
             get
             {
-                return ResourceManager.GetString("String7", resourceCulture);
+                return ResourceManager.GetString("ErrUnknownTID", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Cerca una stringa localizzata simile a Connessione scaduta.
+        ///   Cerca una stringa localizzata simile a File already exists..
         /// </summary>
-        internal static string String8
+        internal static string ErrFileExists
         {
             get
             {
-                return ResourceManager.GetString("String8", resourceCulture);
+                return ResourceManager.GetString("ErrFileExists", resourceCulture);
             }
         }
         
         /// <summary>
-        ///   Cerca una stringa localizzata simile a Impossibile valutare l&apos;espressione..
+        ///   Cerca una stringa localizzata simile a No such user..
         /// </summary>
-        internal static string String9
+        internal static string ErrNoSuchUser
         {
             get
             {
-                return ResourceManager.GetString("String9", resourceCulture);
+                return ResourceManager.GetString("ErrNoSuchUser", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Cerca una stringa localizzata simile a Option negotiation failed..
+        /// </summary>
+        internal static string ErrOptionNegotiation
+        {
+            get
+            {
+                return ResourceManager.GetString("ErrOptionNegotiation", resourceCulture);
             }
         }
         

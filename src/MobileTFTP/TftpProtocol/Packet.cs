@@ -274,15 +274,15 @@ namespace MobileTFTP.TftpProtocol
 		public static readonly string[] ErrorString=
 			new string[]
 			{
-				Resources.String1,
-				Resources.String2,
-				Resources.String3,
-				Resources.String4,
-				Resources.String5,
-				Resources.String6,
-				Resources.String7,
-				Resources.String8,
-				Resources.String9
+				Resources.ErrNotDefined,
+				Resources.ErrFileNotFound,
+				Resources.ErrAccessViolation,
+				Resources.ErrDiskFull,
+				Resources.ErrIllegalOperation,
+				Resources.ErrUnknownTID,
+				Resources.ErrFileExists,
+				Resources.ErrNoSuchUser,
+				Resources.ErrOptionNegotiation
 			};
 
 
