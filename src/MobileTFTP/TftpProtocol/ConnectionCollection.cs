@@ -72,8 +72,8 @@ namespace MobileTFTP.TftpProtocol
 		{
 			lock(SyncRoot)
 			{
-				foreach(Connection t in this)
-					t.Stop();
+				foreach(Connection conn in this)
+					conn.Stop();
 			}
 		}
 	}
